@@ -11,8 +11,8 @@ internal static class IxvitecLauncher
 	private static int Main(string[] args)
 	{
 		string appRoot = AppDomain.CurrentDomain.BaseDirectory;
-		string launcherPath = Path.Combine(appRoot, "core\\Ixvitec.ps1");
-		if (!File.Exists(launcherPath))
+		string scriptPath = Path.Combine(appRoot, "core\\Ixvitec.ps1");
+		if (!File.Exists(scriptPath))
 		{
 			MessageBox.Show(
 				"Some of Ixvitec Learn's files are missing.\r\n\r\n" +
@@ -51,7 +51,7 @@ internal static class IxvitecLauncher
 				using (PowerShell shell = PowerShell.Create())
 				{
 					shell.Runspace = runspace;
-					shell.AddCommand(launcherPath);
+					shell.AddCommand(scriptPath);
 					if (hidden)
 					{
 						shell.AddParameter("StartHidden");
